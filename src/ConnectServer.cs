@@ -54,9 +54,8 @@ public class ConnectServer : MonoBehaviour
     {
         Instance = this;
         MyAddress.text = addr;
-        // -1 is SleepTimeout.NeverSleep, which keeps the screen on while the phone is used as a
-        // remote.
-        Screen.sleepTimeout = -1;
+        // Keeps the screen on while the phone is used as a remote.
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         // The stored value is seconds left, so it is turned into a deadline here; with nothing
         // stored the user gets the full 1800 s.

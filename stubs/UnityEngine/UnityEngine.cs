@@ -319,6 +319,11 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
     /// <summary>
     /// Values kept in a text file, one "key TAB value" a line, so that the next launch reads them.
     /// </summary>
