@@ -308,8 +308,8 @@ public class ConnectServer : MonoBehaviour
                     // The buffer is sized to Available, and any receive error disconnects.
                     byte[] block = new byte[SocketUDP.Available];
                     SocketUDP.Receive(block);
-                    string sendText = System.Text.Encoding.ASCII.GetString(block, 0, block.Length);
-                    CommandProcess(sendText);
+                    string receivedText = System.Text.Encoding.ASCII.GetString(block, 0, block.Length);
+                    CommandProcess(receivedText);
                 }
                 catch (Exception)
                 {

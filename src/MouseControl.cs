@@ -8,8 +8,8 @@ using UnityEngine.EventSystems;
 public class MouseControl : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     private Vector2 pivotPosition;
-    private int newX;
-    private int newY;
+    private int lastX;
+    private int lastY;
 
     public void OnBeginDrag(PointerEventData pointerEventData)
     {
@@ -24,11 +24,11 @@ public class MouseControl : MonoBehaviour, IBeginDragHandler, IDragHandler, IEnd
         int X = (int)(pointerEventData.position.x - pivotPosition.x);
         int Y = (int)(pointerEventData.position.y - pivotPosition.y);
 
-        if (X != newX || Y != newY)
+        if (X != lastX || Y != lastY)
         {
             ConnectServer.WriteLine(string.Format("MDN\t{0}\t{1}", X, -Y));
-            newX = X;
-            newY = Y;
+            lastX = X;
+            lastY = Y;
         }
     }
 

@@ -15,10 +15,10 @@ public class WheelControl : MonoBehaviour, IBeginDragHandler, IDragHandler
     {
         // Each 30 px of vertical drag sends one WHL step of 120, positive for upward. Moving the
         // pivot means the next step needs another 30 px.
-        int X = (int)(pointerEventData.position.y - pivotPosition.y);
-        if (Mathf.Abs(X) >= 30)
+        int Y = (int)(pointerEventData.position.y - pivotPosition.y);
+        if (Mathf.Abs(Y) >= 30)
         {
-            ConnectServer.WriteLine(string.Format("WHL\t{0}", X > 0 ? 120 : -120));
+            ConnectServer.WriteLine(string.Format("WHL\t{0}", Y > 0 ? 120 : -120));
             pivotPosition = pointerEventData.position;
         }
     }
