@@ -125,7 +125,7 @@ public class ConnectServer : MonoBehaviour
             // A socket that is readable with no data pending is treated as closed.
             return !(socket.Poll(1, SelectMode.SelectRead) && socket.Available == 0);
         }
-        catch (System.Net.Sockets.SocketException)
+        catch (SocketException)
         {
             return false;
         }
